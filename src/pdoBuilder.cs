@@ -10,9 +10,6 @@
  * object, while the song builders let exceptions reach the caller.
  */
 using System;
-using XBMCRPC.Args;
-using XBMCRPC.Holders;
-using XBMCRPC.Item;
 using XBMCRPC.Methods;
 using XBMCRPC.Video;
 using XBMCRPC.Methods.VideoLibrary;

@@ -596,7 +596,7 @@ namespace XbmcMediaInterface
                                             XBMCRPC.Video.Details.Movie updateDisplay = new XBMCRPC.Video.Details.Movie();
                                             updateDisplay.title = (string)result["VideoPlayer.Title"];
                                             updateDisplay.mpaa = (string)result["VideoPlayer.mpaa"];
-                                            updateDisplay.tagline = (string)result["VideoPlayer.Title"];
+                                            updateDisplay.tagline = (string)result["VideoPlayer.Tagline"];
                                             updateDisplay.studio = (string)result["VideoPlayer.Studio"];
                                             updateDisplay.file = (string)result["Player.Filenameandpath"];
                                             updateDisplay.imdbnumber = "";
@@ -749,7 +749,7 @@ namespace XbmcMediaInterface
                                                 XBMCRPC.Video.Details.Movie updateDisplay = new XBMCRPC.Video.Details.Movie();
                                                 updateDisplay.title = (string)result["VideoPlayer.Title"];
                                                 updateDisplay.mpaa = (string)result["VideoPlayer.mpaa"];
-                                                updateDisplay.tagline = (string)result["VideoPlayer.Title"];
+                                                updateDisplay.tagline = (string)result["VideoPlayer.Tagline"];
                                                 updateDisplay.studio = (string)result["VideoPlayer.Studio"];
                                                 updateDisplay.file = (string)result["Player.Filenameandpath"];
                                                 updateDisplay.imdbnumber = "";
@@ -830,7 +830,7 @@ namespace XbmcMediaInterface
                                         XBMCRPC.Video.Details.Movie updateDisplay = new XBMCRPC.Video.Details.Movie();
                                         updateDisplay.title = (string)result["VideoPlayer.Title"];
                                         updateDisplay.mpaa = (string)result["VideoPlayer.mpaa"];
-                                        updateDisplay.tagline = (string)result["VideoPlayer.Title"];
+                                        updateDisplay.tagline = (string)result["VideoPlayer.Tagline"];
                                         updateDisplay.file = (string)result["Player.Filenameandpath"];
                                         updateDisplay.studio = (string)result["VideoPlayer.Studio"];
                                         updateDisplay.imdbnumber = "";
@@ -1430,6 +1430,7 @@ namespace XbmcMediaInterface
 
 
                                                 showfields.Add(XBMCRPC.Video12.Fields.TVShowItem.thumbnail);
+                                                showfields.Add(XBMCRPC.Video12.Fields.TVShowItem.fanart);
 
                                                 seasonfields.Add(XBMCRPC.Video12.Fields.SeasonItem.thumbnail);
 
@@ -1761,8 +1762,7 @@ namespace XbmcMediaInterface
 
         public bool isMediaPlaying()
         {
-            Console.WriteLine("Method not implmented: xbmcMediaInterface:isMediaPlaying()");
-            return true;
+            return getPlaybackStatus() == playbackStatus.Playing;
         }
     }
 }

@@ -1,0 +1,154 @@
+/*
+ * Keeps a TCP connection to the media center's JSON-RPC port, where it sends its notifications
+ * as a stream of JSON objects. A background thread connects, asks the HTTP server for the host's
+ * name and version, reports the connection, and raises the playback events for Player.OnPlay and
+ * Player.OnStop. When the connection fails or drops it reports that, waits and tries again.
+ */
+using MediaPlayerInterface;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace XbmcMediaInterface
+{
+    /// <summary>
+    /// Connection and notification side of the plugin. xbmcMediaInterface creates it in
+    /// InitInterface and starts it in startListening.
+    /// </summary>
+    public class XbmcNetworking
+    {
+        private IPAddress address;
+        private int httpPort;
+        private int jsonPort;
+        private string username;
+        private string password;
+        /// <summary>
+        /// "name major.minor" of the connected host, or "" while not connected.
+        /// </summary>
+        private string connectedHostProperties = "";
+        private Thread networkThread;
+
+        public event EventHandler xbmcConnectionStatusChanged;
+        public event EventHandler xbmcPlaybackStarted;
+        public event EventHandler xbmcPlaybackStopped;
+
+        public XbmcNetworking(IPAddress address, int httpPort, int jsonPort, string username, string password)
+        {
+            this.address = address;
+            this.httpPort = httpPort;
+            this.jsonPort = jsonPort;
+            this.username = username;
+            this.password = password;
+        }
+
+        protected virtual void OnXbmcConnectionStatusChanged(EventArgs e)
+        {
+            EventHandler handler = xbmcConnectionStatusChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected virtual void OnXbmcPlaybackStarted(EventArgs e)
+        {
+            EventHandler handler = xbmcPlaybackStarted;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        protected virtual void OnXbmcPlaybackStopped(EventArgs e)
+        {
+            EventHandler handler = xbmcPlaybackStopped;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        /// <summary>
+        /// Starts the background thread that connects and reads the notifications. It is a
+        /// background thread, so it ends with the host process.
+        /// </summary>
+        public void startListening()
+        {
+            networkThread = new Thread(listenForNotifications);
+            networkThread.Name = "XBMC Notification Thread";
+            networkThread.IsBackground = true;
+            networkThread.Start();
+        }
+
+        /// <summary>
+        /// Answers from what the listening thread stored, without a network call, since
+        /// getPlaybackStatus asks on every poll.
+        /// </summary>
+        public Task<string> getConnectedHostProperties()
+        {
+            return Task.FromResult(connectedHostProperties);
+        }
+
+        /// <summary>
+        /// Connects, reads notifications until the connection ends, and tries again five seconds
+        /// after a failure. The lost connection is reported once, not on every failed attempt.
+        /// </summary>
+        private void listenForNotifications()
+        {
+            bool reportedDown = false;
+            while (true)
+            {
+                try
+                {
+                    using (TcpClient tcpClient = new TcpClient())
+                    {
+                        tcpClient.Connect(address, jsonPort);
+
+                        XBMCRPC.Client client = new XBMCRPC.Client(address.ToString(), httpPort, username, password);
+                        XBMCRPC.Application.Property.Name[] names = { XBMCRPC.Application.Property.Name.name, XBMCRPC.Application.Property.Name.version };
+                        XBMCRPC.Application.Property.Value properties = client.Application.GetProperties(names).Result;
+                        connectedHostProperties = properties.name + " " + properties.version.major + "." + properties.version.minor;
+                        reportedDown = false;
+                        Console.WriteLine("Connected to " + connectedHostProperties);
+                        OnXbmcConnectionStatusChanged(new connectionStatusEventArgs { connectedHostProperties = connectedHostProperties, isConnected = true });
+
+                        JsonTextReader reader = new JsonTextReader(new StreamReader(tcpClient.GetStream()));
+                        reader.SupportMultipleContent = true;
+                        while (reader.Read())
+                        {
+                            JObject notification = JObject.Load(reader);
+                            switch ((string)notification["method"])
+                            {
+                                case "Player.OnPlay":
+                                    OnXbmcPlaybackStarted(EventArgs.Empty);
+                                    break;
+                                case "Player.OnStop":
+                                    OnXbmcPlaybackStopped(EventArgs.Empty);
+                                    break;
+                                default:
+                                    break;
+                            }
+                        }
+                    }
+                }
+                catch (Exception x)
+                {
+                    Console.WriteLine("XBMC notification connection failed - " + x.Message);
+                }
+
+                connectedHostProperties = "";
+                if (!reportedDown)
+                {
+                    reportedDown = true;
+                    OnXbmcConnectionStatusChanged(new connectionStatusEventArgs { connectedHostProperties = "", isConnected = false });
+                }
+                Thread.Sleep(5000);
+            }
+        }
+    }
+}
