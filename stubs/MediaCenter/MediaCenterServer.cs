@@ -80,7 +80,8 @@ namespace MediaCenter
                 try
                 {
                     HttpListenerContext context = http.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                    // A request still open when Stop closes the listener can no longer be answered.
+                    ThreadPool.QueueUserWorkItem(_ => { try { Answer(context); } catch (Exception) { } });
                 }
                 catch (Exception)
                 {
