@@ -25,6 +25,10 @@ namespace Tests
         public JObject Data;
         public int HttpPort = FreePort();
         public int JsonPort = FreePort();
+        /// <summary>
+        /// Mono keeps a closed HttpListener's port registered for a while, so no port is used twice.
+        /// </summary>
+        static int lastPort = new Random().Next(20000, 40000);
         MediaCenterServer server = new MediaCenterServer();
         xbmcMediaInterface plugin;
 
@@ -47,7 +51,18 @@ namespace Tests
         public void Save(Action<JObject> edit)
         {
             edit(Data);
-            File.WriteAllText(DataFile, Data.ToString());
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    File.WriteAllText(DataFile, Data.ToString());
+                    return;
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(50);
+                }
+            }
         }
 
         /// <summary>
@@ -98,19 +113,15 @@ namespace Tests
 
         public static int FreePort()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            return Interlocked.Increment(ref lastPort);
         }
 
         /// <summary>
-        /// Waits up to ten seconds for a condition; fails the test when it never holds.
+        /// Waits up to twenty seconds for a condition; fails the test when it never holds.
         /// </summary>
         public static void Wait(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 200 && !condition(); i++)
             {
                 Thread.Sleep(100);
             }

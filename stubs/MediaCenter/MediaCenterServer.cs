@@ -32,7 +32,7 @@ namespace MediaCenter
         };
 
         private string dataFile;
-        private HttpListener http;
+        private TcpListener http;
         private TcpListener tcp;
         private readonly List<TcpClient> listeners = new List<TcpClient>();
         private volatile bool running;
@@ -40,8 +40,7 @@ namespace MediaCenter
         public void Start(string dataFile, int httpPort, int jsonPort)
         {
             this.dataFile = Path.GetFullPath(dataFile);
-            http = new HttpListener();
-            http.Prefixes.Add(String.Format("http://127.0.0.1:{0}/", httpPort));
+            http = new TcpListener(IPAddress.Loopback, httpPort);
             http.Start();
             tcp = new TcpListener(IPAddress.Loopback, jsonPort);
             tcp.Start();
@@ -54,7 +53,7 @@ namespace MediaCenter
         public void Stop()
         {
             running = false;
-            http.Close();
+            http.Stop();
             tcp.Stop();
             lock (listeners)
             {
@@ -68,9 +67,22 @@ namespace MediaCenter
             new Thread(work) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// Reads the data file, trying again for a moment while an editor still holds it.
+        /// </summary>
         JObject Load()
         {
-            return JObject.Parse(File.ReadAllText(dataFile));
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    return JObject.Parse(File.ReadAllText(dataFile));
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(50);
+                }
+            }
         }
 
         void ServeHttp()
@@ -79,9 +91,9 @@ namespace MediaCenter
             {
                 try
                 {
-                    HttpListenerContext context = http.GetContext();
+                    TcpClient connection = http.AcceptTcpClient();
                     // A request still open when Stop closes the listener can no longer be answered.
-                    ThreadPool.QueueUserWorkItem(_ => { try { Answer(context); } catch (Exception) { } });
+                    StartThread(() => { try { Answer(connection); } catch (Exception) { } finally { connection.Close(); } });
                 }
                 catch (Exception)
                 {
@@ -89,23 +101,47 @@ namespace MediaCenter
             }
         }
 
-        void Answer(HttpListenerContext context)
+        /// <summary>
+        /// Reads one HTTP request from the connection and answers it; the connection is closed after.
+        /// </summary>
+        void Answer(TcpClient connection)
         {
-            HttpListenerResponse response = context.Response;
+            NetworkStream stream = connection.GetStream();
+            string[] requestLine = ReadLine(stream).Split(' ');
+            string path = requestLine[1];
+            Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (string line = ReadLine(stream); line.Length > 0; line = ReadLine(stream))
+            {
+                int colon = line.IndexOf(':');
+                headers[line.Substring(0, colon)] = line.Substring(colon + 1).Trim();
+            }
+            string header;
+            byte[] body = new byte[headers.TryGetValue("Content-Length", out header) ? int.Parse(header) : 0];
+            for (int read = 0; read < body.Length; )
+            {
+                int count = stream.Read(body, read, body.Length - read);
+                if (count == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                read += count;
+            }
+
+            int status = 200;
+            string type = null;
+            byte[] content = new byte[0];
             try
             {
                 JObject data = Load();
-                string path = context.Request.RawUrl;
                 string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(data["user"] + ":" + data["password"]));
-                if (context.Request.Headers["Authorization"] != expected)
+                if (!headers.TryGetValue("Authorization", out header) || header != expected)
                 {
-                    response.StatusCode = 401;
-                    response.AddHeader("WWW-Authenticate", "Basic realm=\"media center\"");
+                    status = 401;
                 }
                 else if (path == "/jsonrpc")
                 {
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    Write(response, "application/json", Encoding.UTF8.GetBytes(Call(data, JObject.Parse(body)).ToString(Formatting.None)));
+                    type = "application/json";
+                    content = Encoding.UTF8.GetBytes(Call(data, JObject.Parse(Encoding.UTF8.GetString(body))).ToString(Formatting.None));
                 }
                 else if (path.StartsWith("/vfs/") || path.StartsWith("/image/"))
                 {
@@ -113,31 +149,56 @@ namespace MediaCenter
                     string file = Path.Combine(Path.GetDirectoryName(dataFile), Path.GetFileName(location));
                     if (Path.GetFileName(location).Length > 0 && File.Exists(file))
                     {
-                        Write(response, "image/png", File.ReadAllBytes(file));
+                        type = "image/png";
+                        content = File.ReadAllBytes(file);
                     }
                     else
                     {
-                        response.StatusCode = 404;
+                        status = 404;
                     }
                 }
                 else
                 {
-                    response.StatusCode = 404;
+                    status = 404;
                 }
             }
             catch (Exception x)
             {
-                Console.WriteLine("Error answering " + context.Request.RawUrl + " - " + x.Message);
-                response.StatusCode = 500;
+                Console.WriteLine("Error answering " + path + " - " + x.Message);
+                status = 500;
             }
-            response.Close();
+
+            StringBuilder response = new StringBuilder();
+            response.Append("HTTP/1.1 " + status + " " + (status == 200 ? "OK" : status == 401 ? "Unauthorized" : status == 404 ? "Not Found" : "Internal Server Error") + "\r\n");
+            if (status == 401)
+            {
+                response.Append("WWW-Authenticate: Basic realm=\"media center\"\r\n");
+            }
+            if (type != null)
+            {
+                response.Append("Content-Type: " + type + "\r\n");
+            }
+            response.Append("Content-Length: " + content.Length + "\r\nConnection: close\r\n\r\n");
+            byte[] head = Encoding.ASCII.GetBytes(response.ToString());
+            stream.Write(head, 0, head.Length);
+            stream.Write(content, 0, content.Length);
         }
 
-        static void Write(HttpListenerResponse response, string type, byte[] body)
+        static string ReadLine(Stream stream)
         {
-            response.ContentType = type;
-            response.ContentLength64 = body.Length;
-            response.OutputStream.Write(body, 0, body.Length);
+            StringBuilder line = new StringBuilder();
+            for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte())
+            {
+                if (b < 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                if (b != '\r')
+                {
+                    line.Append((char)b);
+                }
+            }
+            return line.ToString();
         }
 
         /// <summary>
