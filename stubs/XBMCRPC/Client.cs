@@ -21,7 +21,11 @@ namespace XBMCRPC
     /// </summary>
     public class Client
     {
-        static readonly HttpClient http = new HttpClient();
+        /// <summary>
+        /// Without a timeout: HttpClient starts its timeout timer on the caller's thread, and under
+        /// mono a Thread.Abort of that thread (the plug-in's stopListening) corrupts the timer list.
+        /// </summary>
+        static readonly HttpClient http = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
         /// <summary>
         /// Writes every enum, field sets included, as its JSON name.
