@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
 using MediaCenter;
@@ -26,7 +24,7 @@ namespace Tests
         public int HttpPort = FreePort();
         public int JsonPort = FreePort();
         /// <summary>
-        /// Mono keeps a closed HttpListener's port registered for a while, so no port is used twice.
+        /// Plug-ins of earlier tests still poll their old ports, so no port is used twice.
         /// </summary>
         static int lastPort = new Random().Next(20000, 40000);
         MediaCenterServer server = new MediaCenterServer();
