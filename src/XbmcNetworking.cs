@@ -27,10 +27,6 @@ namespace XbmcMediaInterface
         private int jsonPort;
         private string username;
         private string password;
-        /// <summary>
-        /// "name major.minor" of the connected host, or "" while not connected.
-        /// </summary>
-        private string connectedHostProperties = "";
         private Thread networkThread;
 
         public event EventHandler xbmcConnectionStatusChanged;
@@ -86,12 +82,22 @@ namespace XbmcMediaInterface
         }
 
         /// <summary>
-        /// Answers from what the listening thread stored, without a network call, since
-        /// getPlaybackStatus asks on every poll.
+        /// Asks the media center's HTTP server for its name and version, so that an object that was
+        /// never started answers too. Gives "name major.minor", or "" when the server cannot be asked.
         /// </summary>
-        public Task<string> getConnectedHostProperties()
+        public async Task<string> getConnectedHostProperties()
         {
-            return Task.FromResult(connectedHostProperties);
+            try
+            {
+                XBMCRPC.Client client = new XBMCRPC.Client(address.ToString(), httpPort, username, password);
+                XBMCRPC.Application.Property.Name[] names = { XBMCRPC.Application.Property.Name.name, XBMCRPC.Application.Property.Name.version };
+                XBMCRPC.Application.Property.Value properties = await client.Application.GetProperties(names).ConfigureAwait(false);
+                return properties.name + " " + properties.version.major + "." + properties.version.minor;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         /// <summary>
@@ -109,10 +115,11 @@ namespace XbmcMediaInterface
                     {
                         tcpClient.Connect(address, jsonPort);
 
-                        XBMCRPC.Client client = new XBMCRPC.Client(address.ToString(), httpPort, username, password);
-                        XBMCRPC.Application.Property.Name[] names = { XBMCRPC.Application.Property.Name.name, XBMCRPC.Application.Property.Name.version };
-                        XBMCRPC.Application.Property.Value properties = client.Application.GetProperties(names).Result;
-                        connectedHostProperties = properties.name + " " + properties.version.major + "." + properties.version.minor;
+                        string connectedHostProperties = getConnectedHostProperties().Result;
+                        if (connectedHostProperties.Length == 0)
+                        {
+                            throw new IOException("the HTTP server did not tell the host's name and version");
+                        }
                         reportedDown = false;
                         Console.WriteLine("Connected to " + connectedHostProperties);
                         OnXbmcConnectionStatusChanged(new connectionStatusEventArgs { connectedHostProperties = connectedHostProperties, isConnected = true });
@@ -141,7 +148,6 @@ namespace XbmcMediaInterface
                     Console.WriteLine("XBMC notification connection failed - " + x.Message);
                 }
 
-                connectedHostProperties = "";
                 if (!reportedDown)
                 {
                     reportedDown = true;

@@ -116,8 +116,23 @@ namespace Tests
             using (Stage stage = new Stage())
             {
                 xbmcMediaInterface plugin = stage.Plugin(false);
+                stage.Stop();
                 Assert.Equal(playbackStatus.Stopped, plugin.getPlaybackStatus());
                 Assert.False(plugin.isMediaPlaying());
+            }
+        }
+
+        [Fact]
+        public void PlayingIsReportedAgainAfterTheMediaCenterRestarts()
+        {
+            using (Stage stage = new Stage())
+            {
+                xbmcMediaInterface plugin = stage.Plugin(false);
+                Assert.Equal(playbackStatus.Playing, plugin.getPlaybackStatus());
+                stage.Stop();
+                Assert.Equal(playbackStatus.Stopped, plugin.getPlaybackStatus());
+                stage.Start();
+                Assert.Equal(playbackStatus.Playing, plugin.getPlaybackStatus());
             }
         }
     }

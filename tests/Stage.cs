@@ -27,7 +27,7 @@ namespace Tests
         /// Plug-ins of earlier tests still poll their old ports, so no port is used twice.
         /// </summary>
         static int lastPort = new Random().Next(20000, 40000);
-        MediaCenterServer server = new MediaCenterServer();
+        MediaCenterServer server;
         xbmcMediaInterface plugin;
 
         public Stage(string sample = "xbmc12.json")
@@ -40,7 +40,21 @@ namespace Tests
             }
             DataFile = Path.Combine(Folder, sample);
             Data = JObject.Parse(File.ReadAllText(DataFile));
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the stand-in on this stage's ports, also again after Stop.
+        /// </summary>
+        public void Start()
+        {
+            server = new MediaCenterServer();
             server.Start(DataFile, HttpPort, JsonPort);
+        }
+
+        public void Stop()
+        {
+            server.Stop();
         }
 
         /// <summary>
@@ -91,7 +105,7 @@ namespace Tests
             {
                 plugin.stopListening();
             }
-            server.Stop();
+            Stop();
         }
 
         public static void SetSetting(string root, string name, string value)

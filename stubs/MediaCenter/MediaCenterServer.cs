@@ -68,7 +68,8 @@ namespace MediaCenter
         }
 
         /// <summary>
-        /// Reads the data file, trying again for a moment while an editor still holds it.
+        /// Reads the data file, trying again for a moment while an editor still holds it or has
+        /// written only part of it.
         /// </summary>
         JObject Load()
         {
@@ -78,7 +79,7 @@ namespace MediaCenter
                 {
                     return JObject.Parse(File.ReadAllText(dataFile));
                 }
-                catch (IOException) when (attempt < 20)
+                catch (Exception x) when ((x is IOException || x is JsonReaderException) && attempt < 20)
                 {
                     Thread.Sleep(50);
                 }

@@ -41,7 +41,8 @@ namespace XBMCRPC
         /// </summary>
         public bool logtoconsole { get; set; }
         /// <summary>
-        /// Appends each request and answer to XBMCRPC.log in the temporary folder.
+        /// Appends each request and answer to XBMCRPC.log in the temporary folder; a line that
+        /// cannot be written, as while another process writes the same file, is left out.
         /// </summary>
         public bool logtofile { get; set; }
         /// <summary>
@@ -72,10 +73,13 @@ namespace XBMCRPC
 
         /// <summary>
         /// Sends one JSON-RPC request and reads its result as T. An error answer throws at once;
-        /// an HTTP failure is retried retryCount times and then thrown.
+        /// an HTTP failure is retried retryCount times and then thrown. The request runs on the
+        /// thread pool, so that a Thread.Abort of the waiting caller (the plug-in's stopListening)
+        /// does not land inside the HTTP client.
         /// </summary>
         internal async Task<T> Invoke<T>(string method, object parameters)
         {
+            await Task.Yield();
             JObject request = new JObject();
             request["jsonrpc"] = "2.0";
             request["method"] = method;
@@ -144,7 +148,13 @@ namespace XBMCRPC
             {
                 lock (serializer)
                 {
-                    File.AppendAllText(Path.Combine(Path.GetTempPath(), "XBMCRPC.log"), DateTime.Now.ToString("s") + " " + text + Environment.NewLine);
+                    try
+                    {
+                        File.AppendAllText(Path.Combine(Path.GetTempPath(), "XBMCRPC.log"), DateTime.Now.ToString("s") + " " + text + Environment.NewLine);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
