@@ -91,7 +91,7 @@ namespace XbmcMediaInterface
             {
                 XBMCRPC.Client client = new XBMCRPC.Client(address.ToString(), httpPort, username, password);
                 XBMCRPC.Application.Property.Name[] names = { XBMCRPC.Application.Property.Name.name, XBMCRPC.Application.Property.Name.version };
-                XBMCRPC.Application.Property.Value properties = await client.Application.GetProperties(names).ConfigureAwait(false);
+                XBMCRPC.Application.Property.Value properties = client.Application.GetProperties(names).Result;
                 return properties.name + " " + properties.version.major + "." + properties.version.minor;
             }
             catch (Exception)

@@ -1048,8 +1048,8 @@ namespace XbmcMediaInterface
 
         /// <summary>
         /// Polls playback status without pause and raises PlaybackStarted or PlaybackStopped only
-        /// when the result differs from playStatus. The loop has no exit condition of its own; it
-        /// ends when stopListening aborts the thread.
+        /// when the result differs from playStatus. The loop runs while listenForMediaPlayer is
+        /// true, so it ends after stopListening clears it even if the thread's abort is lost.
         /// </summary>
         private async void listenForMediaPlayerNotifications()
         {
@@ -1059,7 +1059,7 @@ namespace XbmcMediaInterface
             // playback began before listening started.
             playStatus = playbackStatus.Stopped;
 
-            while (true)
+            while (listenForMediaPlayer)
             {
                 try
                 {

@@ -73,13 +73,18 @@ namespace XBMCRPC
 
         /// <summary>
         /// Sends one JSON-RPC request and reads its result as T. An error answer throws at once;
-        /// an HTTP failure is retried retryCount times and then thrown. The request runs on the
-        /// thread pool, so that a Thread.Abort of the waiting caller (the plug-in's stopListening)
-        /// does not land inside the HTTP client.
+        /// an HTTP failure is retried retryCount times and then thrown. The whole request runs on
+        /// the thread pool and no async method starts on the caller's thread: a Thread.Abort of
+        /// the waiting caller (the plug-in's stopListening) then lands neither inside the HTTP
+        /// client nor in a task whose continuation would complete it a second time.
         /// </summary>
-        internal async Task<T> Invoke<T>(string method, object parameters)
+        internal Task<T> Invoke<T>(string method, object parameters)
         {
-            await Task.Yield();
+            return Task.Run(() => Request<T>(method, parameters));
+        }
+
+        private async Task<T> Request<T>(string method, object parameters)
+        {
             JObject request = new JObject();
             request["jsonrpc"] = "2.0";
             request["method"] = method;
