@@ -32,7 +32,11 @@ namespace ExampleHost
                 return 0;
             }
 
-            plugin.InitInterface();
+            if (!plugin.InitInterface())
+            {
+                Console.WriteLine("[host] the plug-in could not be set up: serveraddress in " + Path.Combine(args[0], "XBMC-KODI", "config.xml") + " must be an IP address");
+                return 1;
+            }
             plugin.mediaPlayerConnectionStatusChanged += (sender, e) =>
             {
                 connectionStatusEventArgs status = e as connectionStatusEventArgs;

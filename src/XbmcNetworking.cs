@@ -18,7 +18,8 @@ namespace XbmcMediaInterface
 {
     /// <summary>
     /// Connection and notification side of the plugin. xbmcMediaInterface creates it in
-    /// InitInterface and starts it in startListening.
+    /// InitInterface, starts it in startListening and stops it in stopListening, or when a later
+    /// InitInterface replaces it.
     /// </summary>
     public class XbmcNetworking
     {
@@ -28,6 +29,10 @@ namespace XbmcMediaInterface
         private string username;
         private string password;
         private Thread networkThread;
+        /// <summary>
+        /// Connection that the background thread has open, so that stopListening can close it.
+        /// </summary>
+        private TcpClient currentClient;
 
         public event EventHandler xbmcConnectionStatusChanged;
         public event EventHandler xbmcPlaybackStarted;
@@ -82,6 +87,22 @@ namespace XbmcMediaInterface
         }
 
         /// <summary>
+        /// Ends the background thread: it closes the open connection, so that a read waiting on it
+        /// ends, and the thread then stops without reporting the loss or trying again.
+        /// </summary>
+        public void stopListening()
+        {
+            lock (this)
+            {
+                networkThread = null;
+                if (currentClient != null)
+                {
+                    currentClient.Close();
+                }
+            }
+        }
+
+        /// <summary>
         /// Asks the media center's HTTP server for its name and version, so that an object that was
         /// never started answers too. Gives "name major.minor", or "" when the server cannot be asked.
         /// </summary>
@@ -102,7 +123,8 @@ namespace XbmcMediaInterface
 
         /// <summary>
         /// Connects, reads notifications until the connection ends, and tries again five seconds
-        /// after a failure. The lost connection is reported once, not on every failed attempt.
+        /// after a failure. The lost connection is reported once, not on every failed attempt. It
+        /// ends once stopListening or a later startListening has replaced this thread.
         /// </summary>
         private void listenForNotifications()
         {
@@ -111,7 +133,16 @@ namespace XbmcMediaInterface
             {
                 try
                 {
-                    using (TcpClient tcpClient = new TcpClient())
+                    TcpClient tcpClient;
+                    lock (this)
+                    {
+                        if (networkThread != Thread.CurrentThread)
+                        {
+                            return;
+                        }
+                        tcpClient = currentClient = new TcpClient();
+                    }
+                    using (tcpClient)
                     {
                         tcpClient.Connect(address, jsonPort);
 
@@ -148,6 +179,10 @@ namespace XbmcMediaInterface
                     Console.WriteLine("XBMC notification connection failed - " + x.Message);
                 }
 
+                if (networkThread != Thread.CurrentThread)
+                {
+                    return;
+                }
                 if (!reportedDown)
                 {
                     reportedDown = true;

@@ -211,6 +211,8 @@ namespace XbmcMediaInterface
             MediaPlayerInterface.PosterDisplayObject pdo = new MediaPlayerInterface.PosterDisplayObject();
             try
             {
+                pdo.type = MediaPlayerInterface.PosterDisplayMediaType.MOVIE;
+                pdo.header = MediaPlayerInterface.PosterDisplayHeader.DEFAULT;
                 pdo.genre = movie.genre == null ? "" : movie.genre;
                 pdo.title = movie.title == null ? "" : movie.title;
                 pdo.tagline = movie.tagline == null ? "" : movie.tagline;

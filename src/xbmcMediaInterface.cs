@@ -280,8 +280,9 @@ namespace XbmcMediaInterface
         /// <summary>
         /// Builds a fresh RPC client and networking object from the current con values and
         /// subscribes to the networking events. getPlaybackStatus calls it again after any polling
-        /// error, so it also serves as a reconnect. It returns true even when setup throws, so
-        /// callers cannot detect a failed setup from the result.
+        /// error, so it also serves as a reconnect: the earlier networking object is unsubscribed and
+        /// stopped, and the new one listens in its place while the plugin is listening. It returns
+        /// false when setup throws, for example on a server address that is no IP address.
         /// </summary>
         public bool InitInterface()
         {
@@ -301,20 +302,36 @@ namespace XbmcMediaInterface
                 xbmcRPCclient.logtofile = true;
 
                 // IPAddress.Parse accepts only a literal IPv4 or IPv6 address. A host name in the
-                // serveraddress setting throws here, and the empty catch hides that.
+                // serveraddress setting throws here, and the catch returns false.
                 System.Net.IPAddress ip = System.Net.IPAddress.Parse(con.ServerAddress);
 
-                // Each call creates a new networking object and subscribes to it. Handlers
-                // attached to an earlier object stay attached to that earlier object.
-                xbmcNetworking = new XbmcNetworking(ip, con.httpPort, con.jsonPort, con.xbmcusername, con.xbmcpassword);
-                xbmcNetworking.xbmcConnectionStatusChanged += xbmcNetworking_xbmcConnectionStatusChanged;
-                xbmcNetworking.xbmcPlaybackStarted += xbmcNetworking_xbmcPlaybackStarted;
-                xbmcNetworking.xbmcPlaybackStopped += xbmcNetworking_xbmcPlaybackStopped;
+                // Each call creates a new networking object and subscribes to it. The lock keeps
+                // stopListening from running between the test of listenForMediaPlayer and the start.
+                lock (this)
+                {
+                    if (xbmcNetworking != null)
+                    {
+                        xbmcNetworking.xbmcConnectionStatusChanged -= xbmcNetworking_xbmcConnectionStatusChanged;
+                        xbmcNetworking.xbmcPlaybackStarted -= xbmcNetworking_xbmcPlaybackStarted;
+                        xbmcNetworking.xbmcPlaybackStopped -= xbmcNetworking_xbmcPlaybackStopped;
+                        xbmcNetworking.stopListening();
+                    }
+                    xbmcNetworking = new XbmcNetworking(ip, con.httpPort, con.jsonPort, con.xbmcusername, con.xbmcpassword);
+                    xbmcNetworking.xbmcConnectionStatusChanged += xbmcNetworking_xbmcConnectionStatusChanged;
+                    xbmcNetworking.xbmcPlaybackStarted += xbmcNetworking_xbmcPlaybackStarted;
+                    xbmcNetworking.xbmcPlaybackStopped += xbmcNetworking_xbmcPlaybackStopped;
+                    if (listenForMediaPlayer)
+                    {
+                        xbmcNetworking.startListening();
+                    }
+                }
 
                 tcpConnected = false;
             }
-            catch
+            catch (Exception x)
             {
+                Console.WriteLine("Failed to initialise the XBMC interface - " + x.Message);
+                return false;
             }
             return true;
         }
@@ -516,7 +533,6 @@ namespace XbmcMediaInterface
                                                 Console.WriteLine("Error getting VideoPlayer.VideoResolution " + ex.Message);
                                             }
 
-                                                currentlyplaying = response.moviedetails.title;
                                                 if (currentlyplaying != response.moviedetails.file)
                                                 {
                                                     currentlyplaying = response.moviedetails.file;
@@ -570,7 +586,6 @@ namespace XbmcMediaInterface
                                                 Console.WriteLine("Error getting VideoPlayer.VideoResolution " + ex.Message);
                                             }
 
-                                        currentlyplaying = response.moviedetails.title;
                                         if (currentlyplaying != response.moviedetails.file)
                                         {
                                             currentlyplaying = response.moviedetails.file;
@@ -725,7 +740,6 @@ namespace XbmcMediaInterface
                                             // AllFields asks for every episode field, since no
                                             // explicit list is kept for these versions.
                                             XBMCRPC.Methods.VideoLibrary.GetEpisodeDetailsResponse response = xbmcRPCclient.VideoLibrary.GetEpisodeDetails(itemid, XBMCRPC.Video.Fields.Episode.AllFields()).Result;
-                                            currentlyplaying = response.episodedetails.title;
                                             if (currentlyplaying != response.episodedetails.file)
                                             {
                                                 currentlyplaying = response.episodedetails.file;
@@ -1007,15 +1021,18 @@ namespace XbmcMediaInterface
 
         /// <summary>
         /// Starts the networking object's own listener, then the polling thread. Call it only after
-        /// InitInterface: the first line is outside the try, so a null xbmcNetworking throws to the
-        /// caller.
+        /// InitInterface: the networking start is outside the try, so a null xbmcNetworking throws
+        /// to the caller. The lock keeps a reconnect from replacing the networking object meanwhile.
         /// </summary>
         public void startListening()
         {
-            xbmcNetworking.startListening();
+            lock (this)
+            {
+                xbmcNetworking.startListening();
+                listenForMediaPlayer = true;
+            }
             try
             {
-                listenForMediaPlayer = true;
                 // Runs the polling loop on a named thread, which makes it easy to tell apart in a
                 // debugger.
                 listenThread = new Thread(listenForMediaPlayerNotifications);
@@ -1029,15 +1046,20 @@ namespace XbmcMediaInterface
         }
 
         /// <summary>
-        /// Stops the polling thread with Thread.Abort, which raises ThreadAbortException inside the
-        /// loop. If startListening never ran, listenThread is null, and the error is logged
-        /// instead.
+        /// Stops the networking object's listener, so that a later startListening does not leave
+        /// two of them raising the same events, and the polling thread with Thread.Abort, which
+        /// raises ThreadAbortException inside the loop. If startListening never ran, listenThread
+        /// is null, and the error is logged instead.
         /// </summary>
         public void stopListening()
         {
             try
             {
-                listenForMediaPlayer = false;
+                lock (this)
+                {
+                    listenForMediaPlayer = false;
+                    xbmcNetworking.stopListening();
+                }
                 listenThread.Abort();
             }
             catch
@@ -1575,7 +1597,12 @@ namespace XbmcMediaInterface
                     {
                         if (posterStream != null)
                         {
-                            result = new Bitmap(posterStream);
+                            // A bitmap read from a stream needs that stream for its whole life, so
+                            // a copy is returned while the one read from the stream is released.
+                            using (Bitmap downloaded = new Bitmap(posterStream))
+                            {
+                                result = new Bitmap(downloaded);
+                            }
                             posterStream.Close();
                             posterStream.Dispose();
                         }
@@ -1592,9 +1619,11 @@ namespace XbmcMediaInterface
                 // Blocks until the RPC client returns the stream. The bitmap is fitted with black
                 // bars to the exact size requested.
                 Stream posterStream = xbmcRPCclient.GetImageStream(imageLocation).Result;
-                result = new Bitmap(posterStream);
-                posterStream.Close();
-                result = FixedSize(result, scaleWidth, scaleHeight);
+                using (posterStream)
+                using (Bitmap original = new Bitmap(posterStream))
+                {
+                    result = FixedSize(original, scaleWidth, scaleHeight);
+                }
             }
 
             return result;
@@ -1641,7 +1670,10 @@ namespace XbmcMediaInterface
                             {
                                 if (posterStream != null)
                                 {
-                                    result = new Bitmap(posterStream);
+                                    using (Bitmap downloaded = new Bitmap(posterStream))
+                                    {
+                                        result = new Bitmap(downloaded);
+                                    }
                                     posterStream.Close();
                                     posterStream.Dispose();
                                 }
@@ -1657,9 +1689,11 @@ namespace XbmcMediaInterface
                     {
                         // The non-special route is fitted to the fixed poster size.
                         Stream posterStream = xbmcRPCclient.GetImageStream(thumbitem.thumbnail).Result;
-                        result = new Bitmap(posterStream);
-                        posterStream.Close();
-                        result = FixedSize(result, 1000, 1500);
+                        using (posterStream)
+                        using (Bitmap original = new Bitmap(posterStream))
+                        {
+                            result = FixedSize(original, 1000, 1500);
+                        }
                     }
                 }
             }

@@ -55,6 +55,17 @@ namespace Tests
         }
 
         [Fact]
+        public void InitInterfaceFailsOnAServerAddressThatIsNoIPAddress()
+        {
+            string root = Stage.NewFolder();
+            xbmcMediaInterface plugin = new xbmcMediaInterface();
+            plugin.setPluginConfigLocation(root);
+            Stage.SetSetting(root, "serveraddress", "mediacenter.invalid");
+            plugin.loadSettings();
+            Assert.False(plugin.InitInterface());
+        }
+
+        [Fact]
         public void NonNumericPortThrowsToTheCaller()
         {
             string root = Stage.NewFolder();
@@ -104,10 +115,39 @@ namespace Tests
             Assert.Equal("XBMC 12.3", last.connectedHostProperties);
             Assert.Equal(playbackStatus.Playing, plugin.getPlaybackStatus());
 
-            stage.Dispose();
+            stage.Stop();
             Stage.Wait(() => !last.isConnected);
             Assert.Equal("", plugin.getConnectedHostProperties().Result);
             plugin.stopListening();
+        }
+
+        [Fact]
+        public void AReconnectAndARestartLeaveOneNotificationListener()
+        {
+            using (Stage stage = new Stage())
+            {
+                xbmcMediaInterface plugin = stage.Plugin(false);
+                int connected = 0, forwardedStops = 0;
+                plugin.mediaPlayerConnectionStatusChanged += (sender, e) => { if (((connectionStatusEventArgs)e).isConnected) connected++; };
+                // The poll loop raises its events with arguments, the forwarded notifications without.
+                plugin.PlaybackStopped += (sender, e) => { if (e == null) forwardedStops++; };
+                plugin.startListening();
+                Stage.Wait(() => connected >= 1);
+
+                // getPlaybackStatus reconnects this way after a polling error.
+                plugin.InitInterface();
+                Stage.Wait(() => connected >= 2);
+                Thread listenThread = (Thread)typeof(xbmcMediaInterface).GetField("listenThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+                plugin.stopListening();
+                Assert.True(listenThread.Join(10000));
+                plugin.startListening();
+                Stage.Wait(() => connected >= 3);
+
+                stage.Save(data => data["players"] = new JArray());
+                Stage.Wait(() => forwardedStops > 0);
+                Thread.Sleep(500);
+                Assert.Equal(1, forwardedStops);
+            }
         }
 
         [Fact]
