@@ -304,12 +304,12 @@ namespace XbmcMediaInterface
             {
                  // A new client is built on every call from the shared connection settings in
                  // xbmcMediaInterface.con, with console and file logging turned on.
-                 XBMCRPC.Client testclient = new XBMCRPC.Client(xbmcMediaInterface.con.ServerAddress, xbmcMediaInterface.con.httpPort, xbmcMediaInterface.con.xbmcusername, xbmcMediaInterface.con.xbmcpassword);
-                 testclient.logtoconsole = true;
-                 testclient.logtofile = true;
+                 XBMCRPC.Client client = new XBMCRPC.Client(xbmcMediaInterface.con.ServerAddress, xbmcMediaInterface.con.httpPort, xbmcMediaInterface.con.xbmcusername, xbmcMediaInterface.con.xbmcpassword);
+                 client.logtoconsole = true;
+                 client.logtofile = true;
                 // Result blocks this thread until the server answers. A faulted request throws
                 // here and lands in the outer catch.
-                XBMCRPC.Methods.VideoLibrary.GetTVShowDetailsResponse r = testclient.VideoLibrary.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video.Fields.TVShow.AllFields()).Result;
+                XBMCRPC.Methods.VideoLibrary.GetTVShowDetailsResponse r = client.VideoLibrary.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video.Fields.TVShow.AllFields()).Result;
                  XBMCRPC.Video.Details.TVShow tvshow = r.tvshowdetails;
                 // Show fanart wins and episode fanart is used only when the show's is null; an
                 // empty but non-null show value still wins.
@@ -404,12 +404,12 @@ namespace XbmcMediaInterface
 
             try
             {
-                XBMCRPC.Client testclient = new XBMCRPC.Client(xbmcMediaInterface.con.ServerAddress, xbmcMediaInterface.con.httpPort, xbmcMediaInterface.con.xbmcusername, xbmcMediaInterface.con.xbmcpassword);
-                testclient.logtoconsole = true;
-                testclient.logtofile = true;
+                XBMCRPC.Client client = new XBMCRPC.Client(xbmcMediaInterface.con.ServerAddress, xbmcMediaInterface.con.httpPort, xbmcMediaInterface.con.xbmcusername, xbmcMediaInterface.con.xbmcpassword);
+                client.logtoconsole = true;
+                client.logtofile = true;
                 // Blocks on Result as in the older overload; a failure here skips every field
                 // assignment below.
-                XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse r = testclient.VideoLibrary12.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video12.Fields.TVShow12.AllFields()).Result;
+                XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse r = client.VideoLibrary12.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video12.Fields.TVShow12.AllFields()).Result;
                 XBMCRPC.Video12.Details.TVShow12 tvshow = r.tvshowdetails;
                 
                 if (tvshow.fanart != null) pdo.background = tvshow.fanart; 

@@ -423,15 +423,15 @@ namespace XbmcMediaInterface
 
                             int itemid = 0;
                             XBMCRPC.List.Item.typeEnum type = XBMCRPC.List.Item.typeEnum.unknown;
-                            XBMCRPC.Methods.Player.GetItemResponse responsetest;
+                            XBMCRPC.Methods.Player.GetItemResponse itemresponse;
                             try
                             {
                                 // Gets the library id and item type of what this player is
                                 // playing. itemid stays 0 and type stays unknown unless this call
                                 // succeeds.
-                                responsetest = xbmcRPCclient.Player.GetItem(activeplayers[i].playerid).Result;
-                                itemid = responsetest.item.id;
-                                type = responsetest.item.type;
+                                itemresponse = xbmcRPCclient.Player.GetItem(activeplayers[i].playerid).Result;
+                                itemid = itemresponse.item.id;
+                                type = itemresponse.item.type;
                             }
                             catch (Exception ex)
                             {
@@ -1003,20 +1003,20 @@ namespace XbmcMediaInterface
         /// </summary>
         public async Task<string> getConnectedHostProperties()
         {
-            string propertytype = "";
+            string connectedHostProperties = "";
             bool UseJsonForStatus = true;
             try
             {
                     // This value is kept if the networking call below throws, for example when
                     // InitInterface has not set xbmcNetworking. A failed call therefore still
                     // returns "XBMC", which is longer than one character.
-                    propertytype = "XBMC";
-                    propertytype = xbmcNetworking.getConnectedHostProperties().Result;
+                    connectedHostProperties = "XBMC";
+                    connectedHostProperties = xbmcNetworking.getConnectedHostProperties().Result;
             }
             catch
             {
             }
-            return propertytype;
+            return connectedHostProperties;
         }
 
         /// <summary>
@@ -1195,14 +1195,14 @@ namespace XbmcMediaInterface
                 times.Add((string)timeresult["Player.FinishTime"]);
                 times.Add((string)timeresult["Player.Filenameandpath"]);
 
-                TimeSpan fromTime = new TimeSpan();
+                TimeSpan totalTime = new TimeSpan();
                 // The length of Player.Time selects the format for both values. For example, a
                 // time of 01:30 with a duration of 03:00 gives length 5, so both are parsed as
                 // minutes and seconds, 3 minutes and 1.5 minutes.
                 switch (((string)timeresult["Player.Time"]).Length)
                 {
-                    case 5: fromTime = TimeSpan.ParseExact((string)timeresult["Player.Duration"], @"mm\:ss", CultureInfo.InvariantCulture); break;
-                    case 8: fromTime = TimeSpan.ParseExact((string)timeresult["Player.Duration"], @"hh\:mm\:ss", CultureInfo.InvariantCulture); break;
+                    case 5: totalTime = TimeSpan.ParseExact((string)timeresult["Player.Duration"], @"mm\:ss", CultureInfo.InvariantCulture); break;
+                    case 8: totalTime = TimeSpan.ParseExact((string)timeresult["Player.Duration"], @"hh\:mm\:ss", CultureInfo.InvariantCulture); break;
                     // A length of 11, or any length other than 5 or 8, leaves the value at zero.
                     case 11: break;
                 }
@@ -1218,15 +1218,14 @@ namespace XbmcMediaInterface
                 // For example, 00:45:00 of 01:30:00 gives 45/90 × 100 = 50. When both values stay
                 // zero, 0/0 gives NaN, and a nonzero time over a zero duration gives positive
                 // infinity. Neither case throws.
-                result.progress = Convert.ToDouble(currentTime.Ticks) / Convert.ToDouble(fromTime.Ticks) * 100d;
+                result.progress = Convert.ToDouble(currentTime.Ticks) / Convert.ToDouble(totalTime.Ticks) * 100d;
 
                 DateTime value = DateTime.Now;
-                // Despite its name, endTime holds now minus elapsed, the time playback began. For
-                // example, at 21:10 with 00:45:00 elapsed it gives 20:25, shown as "8:25 PM" under
-                // an English culture.
-                DateTime endTime = value.Subtract(currentTime);
+                // startTime is now minus elapsed, the time playback began. For example, at 21:10
+                // with 00:45:00 elapsed it gives 20:25, shown as "8:25 PM" under an English culture.
+                DateTime startTime = value.Subtract(currentTime);
                 result.finishTime =  (string)timeresult["Player.FinishTime"];
-                result.startTime = endTime.ToString("h:mm tt");
+                result.startTime = startTime.ToString("h:mm tt");
                 result.file = (string)timeresult["Player.Filenameandpath"];
             }
             catch (Exception x)
@@ -1378,12 +1377,12 @@ namespace XbmcMediaInterface
 
                         int itemid = 0;
                         XBMCRPC.List.Item.typeEnum type = XBMCRPC.List.Item.typeEnum.unknown;
-                        XBMCRPC.Methods.Player.GetItemResponse responsetest;
+                        XBMCRPC.Methods.Player.GetItemResponse itemresponse;
                         try
                         {
-                            responsetest = xbmcRPCclient.Player.GetItem(activeplayers[i].playerid).Result;
-                            itemid = responsetest.item.id;
-                            type = responsetest.item.type;
+                            itemresponse = xbmcRPCclient.Player.GetItem(activeplayers[i].playerid).Result;
+                            itemid = itemresponse.item.id;
+                            type = itemresponse.item.type;
                         }
                         catch (Exception ex)
                         {
