@@ -40,12 +40,12 @@ namespace XbmcMediaInterface
             // null artist gives " - B".
             pdo.tagline = audio.artist + " - " + audio.title;
             pdo.mpaaRating = "";
-            pdo.aspectRatio = (double)0;
+            pdo.aspectRatio = 0.0;
             pdo.studio = audio.label;
             pdo.audioCodec = "";
             pdo.audioChanels = 0;
             pdo.videoCodec = "";
-            pdo.totalTime = (double)audio.duration;
+            pdo.totalTime = audio.duration;
             pdo.year = audio.year;
             pdo.trailerURL = "";
             // Songs get resolution "0", while movie and episode builders fall back to "" when the
@@ -72,12 +72,12 @@ namespace XbmcMediaInterface
             // Only the first artist is used: artist {"A","B"} with title "T" gives "A - T".
             pdo.tagline = audio.artist[0] + " - " + audio.title;
             pdo.mpaaRating = "";
-            pdo.aspectRatio = (double)0;
+            pdo.aspectRatio = 0.0;
             pdo.studio = "";
             pdo.audioCodec = "";
             pdo.audioChanels = 0;
             pdo.videoCodec = "";
-            pdo.totalTime = (double)audio.duration;
+            pdo.totalTime = audio.duration;
             pdo.year = audio.year;
             pdo.trailerURL = "";
             pdo.resolution = "0";
@@ -169,7 +169,7 @@ namespace XbmcMediaInterface
                     {
                         // Uses the first video stream's duration, not the runtime field, which is
                         // copied separately below.
-                        pdo.totalTime = (double)movie.streamdetails.video[0].duration;
+                        pdo.totalTime = movie.streamdetails.video[0].duration;
                     }
                     catch
                     {
@@ -258,13 +258,13 @@ namespace XbmcMediaInterface
                 }
                 try
                 {
-                    pdo.totalTime = (double)movie.streamdetails.video[0].duration;
+                    pdo.totalTime = movie.streamdetails.video[0].duration;
                 }
                 catch
                 {
                     // Same fallback as the other stream fields: a missing first video stream
                     // leaves total time at 0.
-                    pdo.totalTime = (double)0;
+                    pdo.totalTime = 0.0;
                 }
                 pdo.runtime = movie.runtime == null ? "" : movie.runtime;
                 pdo.year = movie.year;
@@ -363,7 +363,7 @@ namespace XbmcMediaInterface
                 }
                 try
                 {
-                    pdo.totalTime = (double)episode.streamdetails.video[0].duration;
+                    pdo.totalTime = episode.streamdetails.video[0].duration;
                 }
                 catch
                 {
@@ -469,7 +469,7 @@ namespace XbmcMediaInterface
                 }
                 try
                 {
-                    pdo.totalTime = (double)episode.streamdetails.video[0].duration;
+                    pdo.totalTime = episode.streamdetails.video[0].duration;
                 }
                 catch
                 {

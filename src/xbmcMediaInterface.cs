@@ -414,7 +414,7 @@ namespace XbmcMediaInterface
                         // Contains. For example, major 14 and minor 2 give "14.2", which matches
                         // the "14." test.
                         string Version = results.version.major + "." + results.version.minor;
-                        Console.WriteLine ("XBMC Version is: " + Version.ToString());
+                        Console.WriteLine ("XBMC Version is: " + Version);
                         // Walks every active player. Each branch ends in continue or falls through
                         // to the next index, so a later player can overwrite the display built for
                         // an earlier one.
@@ -444,7 +444,6 @@ namespace XbmcMediaInterface
                             if (activeplayers[i].type == XBMCRPC.Player.Type.video)
                             {
                                 List<string> videoInfo = new List<string>();
-                                List<string> playerInfo = new List<string>();
                                 videoInfo.Add("VideoPlayer.VideoResolution");
                                 videoInfo.Add("VideoPlayer.VideoAspect");
                                 videoInfo.Add("VideoPlayer.mpaa");
@@ -460,16 +459,6 @@ namespace XbmcMediaInterface
                                 // the returned JObject. A label missing from the reply casts to a
                                 // null string rather than throwing.
                                 JObject result = xbmcRPCclient.XBMC.GetInfoLabels(videoInfo.ToArray()).Result;
-                                playerInfo.Add((string)result["VideoPlayer.VideoResolution"]);
-                                playerInfo.Add((string)result["VideoPlayer.VideoAspect"]);
-                                playerInfo.Add((string)result["VideoPlayer.mpaa"]);
-                                playerInfo.Add((string)result["VideoPlayer.Studio"]);
-                                playerInfo.Add((string)result["VideoPlayer.Title"]);
-                                playerInfo.Add((string)result["VideoPlayer.Tagline"]);
-                                playerInfo.Add((string)result["VideoPlayer.AudioChannels"]);
-                                playerInfo.Add((string)result["VideoPlayer.AudioCodec"]);
-                                playerInfo.Add((string)result["VideoPlayer.VideoCodec"]);
-                                playerInfo.Add((string)result["Player.Filenameandpath"]);
 
                                 // Only a positive library id of type movie goes to the library
                                 // lookup. Other positive-id types fall to the episode test or to
@@ -854,7 +843,7 @@ namespace XbmcMediaInterface
                                         Streams streams = new Streams();
                                         Streams.audioItem audioItem = new Streams.audioItem();
                                         Streams.videoItem videoItem = new Streams.videoItem();
-                                        audioItem.codec = (string)result["VideoPlayer.AudioCodec"]; ;
+                                        audioItem.codec = (string)result["VideoPlayer.AudioCodec"];
                                         videoItem.aspect = 0.0;
                                         try
                                         {
@@ -917,16 +906,12 @@ namespace XbmcMediaInterface
                                 // Audio asks only for channel, codec and path labels. Song details
                                 // come from the library by item id, and the path label is the key.
                                 List<string> audioInfo = new List<string>();
-                                List<string> playerInfo = new List<string>();
                                 audioInfo.Add("AudioPlayer.AudioChannels");
                                 audioInfo.Add("AudioPlayer.AudioCodec");
                                 audioInfo.Add("Player.Filenameandpath");
 
                                 JObject result = xbmcRPCclient.XBMC.GetInfoLabels(audioInfo.ToArray()).Result;
 
-                                playerInfo.Add((string)result["AudioPlayer.AudioChannels"]);
-                                playerInfo.Add((string)result["AudioPlayer.AudioCodec"]);
-                                playerInfo.Add((string)result["Player.Filenameandpath"]);
                                 // Songs need a library id. Without one, the else branch only logs,
                                 // and the previous display stays in place.
                                 if (itemid > 0)
@@ -1004,7 +989,6 @@ namespace XbmcMediaInterface
         public async Task<string> getConnectedHostProperties()
         {
             string connectedHostProperties = "";
-            bool UseJsonForStatus = true;
             try
             {
                     // This value is kept if the networking call below throws, for example when
@@ -1187,13 +1171,6 @@ namespace XbmcMediaInterface
             {
                 // The only awaited call in this class. The other methods block on .Result instead.
                 JObject timeresult = await xbmcRPCclient.XBMC.GetInfoLabels(videoInfo.ToArray());
-                List<string> times = new List<string>();
-
-                times.Add((string)timeresult["Player.Time"]);
-                times.Add((string)timeresult["Player.Duration"]);
-                times.Add((string)timeresult["Player.TimeRemaining"]);
-                times.Add((string)timeresult["Player.FinishTime"]);
-                times.Add((string)timeresult["Player.Filenameandpath"]);
 
                 TimeSpan totalTime = new TimeSpan();
                 // The length of Player.Time selects the format for both values. For example, a
@@ -1368,7 +1345,7 @@ namespace XbmcMediaInterface
                     XBMCRPC.Application.Property.Name[] names = { XBMCRPC.Application.Property.Name.version, XBMCRPC.Application.Property.Name.name };
                     XBMCRPC.Application.Property.Value results = xbmcRPCclient.Application.GetProperties(names).Result;
                     string Version = results.version.major + "." + results.version.minor;
-                    Console.WriteLine("XBMC Version is: " + Version.ToString());
+                    Console.WriteLine("XBMC Version is: " + Version);
 
                     // Each player can overwrite the thumbnail and fanart from an earlier one, so
                     // the last player with a library item wins.
@@ -1447,13 +1424,10 @@ namespace XbmcMediaInterface
                                             {
                                                 XBMCRPC.Video12.Fields.Episode fields = new XBMCRPC.Video12.Fields.Episode();
                                                 XBMCRPC.Video12.Fields.TVShow12 showfields = new XBMCRPC.Video12.Fields.TVShow12();
-                                                XBMCRPC.Video12.Fields.Season seasonfields = new XBMCRPC.Video12.Fields.Season();
 
 
                                                 showfields.Add(XBMCRPC.Video12.Fields.TVShowItem.thumbnail);
                                                 showfields.Add(XBMCRPC.Video12.Fields.TVShowItem.fanart);
-
-                                                seasonfields.Add(XBMCRPC.Video12.Fields.SeasonItem.thumbnail);
 
                                                 fields.Add(XBMCRPC.Video12.Fields.EpisodeItem12.thumbnail);
                                                 fields.Add(XBMCRPC.Video12.Fields.EpisodeItem12.season);
@@ -1463,7 +1437,6 @@ namespace XbmcMediaInterface
 
                                                 XBMCRPC.Methods12.VideoLibrary12.GetEpisodeDetailsResponse response = new XBMCRPC.Methods12.VideoLibrary12.GetEpisodeDetailsResponse();
                                                 XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse showresponse = new XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse();
-                                                XBMCRPC.Methods12.VideoLibrary12.GetSeasonsResponse seasonresponse = new XBMCRPC.Methods12.VideoLibrary12.GetSeasonsResponse();
                                                 try
                                                 {
                                                     // Episode artwork comes from the parent show: the

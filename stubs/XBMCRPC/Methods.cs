@@ -182,13 +182,6 @@ namespace XBMCRPC.Methods12.VideoLibrary12
     {
         public global::XBMCRPC.Video12.Details.TVShow12 tvshowdetails { get; set; }
     }
-
-    /// <summary>
-    /// Only constructed by the plug-in, which never sends VideoLibrary.GetSeasons.
-    /// </summary>
-    public class GetSeasonsResponse
-    {
-    }
 }
 
 namespace XBMCRPC.Methods12.AudioLibrary12

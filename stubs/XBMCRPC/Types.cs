@@ -212,10 +212,6 @@ namespace XBMCRPC.Video12.Fields
             return fields;
         }
     }
-
-    public enum SeasonItem { thumbnail }
-
-    public class Season : List<SeasonItem> { }
 }
 
 namespace XBMCRPC.Audio.Details
