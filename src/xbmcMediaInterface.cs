@@ -1625,54 +1625,15 @@ namespace XbmcMediaInterface
                         // If the item is not a Media.Details.Base, the as cast gives null, and the
                         // thumbnail read below throws into the catch.
                         XBMCRPC.Media.Details.Base thumbitem = response.item as XBMCRPC.Media.Details.Base;
-                    // Same choice as in xbmcImageHelper: special paths go over HTTP with
-                    // credentials, and anything else goes through the RPC client.
-                    if (thumbitem.thumbnail.ToUpper().Contains("SPECIAL:"))
-                    {
-                        WebRequest request = WebRequest.Create(ArtworkUri(thumbitem.thumbnail));
-
-                        //This should always occur for local files.
-                        request.Credentials = new NetworkCredential(con.xbmcusername, con.xbmcpassword);
-                        try
-                        {
-                            //Get the response.
-                            WebResponse response2 = request.GetResponse();
-
-                            using (Stream posterStream = response2.GetResponseStream())
-                            {
-                                if (posterStream != null)
-                                {
-                                    using (Bitmap downloaded = new Bitmap(posterStream))
-                                    {
-                                        result = new Bitmap(downloaded);
-                                    }
-                                    posterStream.Close();
-                                    posterStream.Dispose();
-                                }
-                            }
-                        }
-                        catch (WebException x)
-                        {
-                            return null;
-                        }
-
-                    }
-                    else
-                    {
-                        // The non-special route is fitted to the fixed poster size.
-                        Stream posterStream = xbmcRPCclient.GetImageStream(thumbitem.thumbnail).Result;
-                        using (posterStream)
-                        using (Bitmap original = new Bitmap(posterStream))
-                        {
-                            result = FixedSize(original, 1000, 1500);
-                        }
-                    }
+                    // xbmcImageHelper loads it: special paths over HTTP with credentials and
+                    // unscaled, anything else through the RPC client, fitted to the poster size.
+                    result = xbmcImageHelper(thumbitem.thumbnail, 1000, 1500);
                 }
             }
             catch
             {
-                // Reached for every failure except a WebException on the HTTP route, which already
-                // returned null. Either way the caller receives null.
+                // Reached for every failure except a WebException on the HTTP route, which
+                // xbmcImageHelper already turns into null. Either way the caller receives null.
                 Console.WriteLine("Unable to retrieve Now Playing Thumbnail, using default.");
             }
             return result;
